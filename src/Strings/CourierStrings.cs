@@ -7,7 +7,7 @@ public static class CourierStrings
 {
     public static readonly Garvora.UI.Localization.GarvoraStringTable Table = new Garvora.UI.Localization.GarvoraStringTable(typeof(CourierStrings).Assembly, "PelneVex.Strings.CourierStrings", "courier");
 
-    public static readonly string[] AllKeys = new string[] { "AppTitle", "SignIn", "SignOut", "Email", "Password", "InvalidCredentials", "SignInWithQr", "Refresh", "Retry", "LoadError", "ActionNotSaved", "ActionVerifyUnknown", "ActionSuperseded", "PaymentRejected", "PaymentUnchecked", "ActionPendingBlocked", "PendingActionTitle", "PendingActionPaymentUnchecked", "CheckOrderState", "Cancel", "Confirm", "Close", "Live", "Offline", "GoOnline", "GoOffline", "OnShift", "OffShift", "SharingLocation", "LocationPermNeeded", "GrantLocation", "TrackingOffHint", "TabOrders", "TabMap", "TabEarnings", "TabSettings", "SosConfirmTitle", "SosConfirmBody", "SosSend", "SosActiveBanner", "SosClearAction", "SosClearTitle", "SosClearBody", "SosClearConfirm", "SectionMyActive", "SectionReady", "SectionPreparing", "SectionDeliveredToday", "EmptyActive", "EmptyActiveHint", "FeedStale", "FeedStaleHint", "FeedPartial", "FeedIncomplete", "FeedUnavailable", "FeedUnavailableHint", "HistoryPartial", "TakeNeedsFreshData", "OrderUnavailable", "OrderTakenByOther", "OrderHandedOver", "YcSnapshotTitle", "YcSnapshotBody", "YcSnapshotDataAt", "YcSnapshotNever", "StatusNew", "StatusInProgress", "StatusAwaitingPickup", "UrgencyRisk", "UrgencyLate", "StatusDelivering", "StatusDelivered", "CourierLabel", "Me", "TakenAt", "DeliveredAt", "NoCoords", "Total", "CollectOnDelivery", "ScheduledFor", "PayCash", "PayCardOnDelivery", "PayOnline", "PaidLabel", "PendingLabel", "Take", "Navigate", "Call", "Whatsapp", "AddToRoute", "ReturnOrder", "OpenDetails", "DeliveryFlowTitle", "NavToRestaurant", "ConfirmPickup", "NavToCustomer", "CompleteDelivery", "StepPickup", "StepDeliver", "PodTitle", "TakePhoto", "RetakePhoto", "RecipientName", "LeftAtDoor", "EnterPin", "PaymentCollected", "CollectCash", "CollectCard", "AlreadyPaid", "NoPaymentDue", "ConfirmDelivery", "TrackPublishFailed", "TrackPublishUnsupported", "AskCashier", "PodCollectAck", "PodNoPhoto", "PodPinOptional", "Uploading", "RouteTitle", "BuildRoute", "OptimizeRoute", "ClearRoute", "RouteSummary", "RouteStops", "RouteError", "RouteNeedsStops", "MyLocation", "Restaurant", "MapLoadError", "EarningsTitle", "TodayDeliveries", "TodayTips", "TodayDistance", "CashToSettle", "History", "NoHistory", "SettingsTitle", "Language", "NavApp", "ShareLocation", "DeviceSection", "DeviceAutostart", "DeviceAutostartHint", "DeviceWifiKeepAlive", "DeviceWifiKeepAliveHint", "DeviceBackgroundMode", "DeviceBackgroundModeHint", "Version", "QrSignInTitle", "QrCameraPermNeeded", "QrGrantPermission", "QrEnterManually", "QrUseScanner", "QrEnterCodeTitle", "QrCodeLabel", "QrPinLabel", "QrAlignHint", "QrPinRequired", "QrInvalidPin", "QrExpired", "QrNotFound", "QrNotConnected", "StatusReturning", "StatusCancelled", "LcCustomerUnavailable", "LcReturnToVenue", "LcWaitUntil", "LcWaitOver", "LcCallVenue", "LcContactDispatcher", "LcReturning", "LcReturningCancelled", "LcNavigateVenue", "LcVenueNoCoords", "LcModalReturnHint", "LcReasonLabel", "LcNoteLabel", "LcSubmit", "LcCancel", "LcReasonNoAnswer", "LcReasonWrongAddress", "LcReasonRefused", "LcReasonAccessDenied", "LcReasonOther", "LcReasonCourierIssue", "LcStatePending", "LcStateUnconfirmed", "LcStateUnknown", "LcRecheck", "LcDismiss", "LcRejStale", "LcRejClosed", "LcRejAttemptOpen", "LcRejNoOpenAttempt", "LcRejReturnOpen", "LcRejNoOpenReturn", "LcRejGeneric", "LcRejForbidden", "LcRejNoSession", "LcDialogStale", "PodFromFile", "PodOpenCameraSettings", "PodNoCamera", "PodNoCameraAccess", "PodCameraUnavailable", "PodFileError", "PodFileDialogTitle", "PodFileFilterName" };
+    public static readonly string[] AllKeys = new string[] { "AppTitle", "SignIn", "SignOut", "Email", "Password", "InvalidCredentials", "SignInWithQr", "Refresh", "Retry", "LoadError", "ActionNotSaved", "ActionVerifyUnknown", "ActionSuperseded", "PaymentRejected", "PaymentUnchecked", "ActionPendingBlocked", "PendingActionTitle", "PendingActionPaymentUnchecked", "CheckOrderState", "Cancel", "Confirm", "Close", "Live", "Offline", "GoOnline", "GoOffline", "OnShift", "OffShift", "SharingLocation", "LocationPermNeeded", "GrantLocation", "TrackingOffHint", "TabOrders", "TabMap", "TabEarnings", "TabSettings", "SosConfirmTitle", "SosConfirmBody", "SosSend", "SosActiveBanner", "SosClearAction", "SosClearTitle", "SosClearBody", "SosClearConfirm", "SectionMyActive", "SectionReady", "SectionPreparing", "SectionDeliveredToday", "EmptyActive", "EmptyActiveHint", "FeedStale", "FeedStaleHint", "FeedPartial", "FeedIncomplete", "FeedUnavailable", "FeedUnavailableHint", "HistoryPartial", "TakeNeedsFreshData", "OrderUnavailable", "OrderTakenByOther", "OrderHandedOver", "YcSnapshotTitle", "YcSnapshotBody", "YcSnapshotDataAt", "YcSnapshotNever", "StatusNew", "StatusInProgress", "StatusAwaitingPickup", "UrgencyRisk", "UrgencyLate", "StatusDelivering", "StatusDelivered", "CourierLabel", "Me", "TakenAt", "DeliveredAt", "NoCoords", "Total", "CollectOnDelivery", "ScheduledFor", "PayCash", "PayCardOnDelivery", "PayOnline", "PayPaidCard", "PayPaidCash", "PayPaid", "PaidLabel", "PendingLabel", "Take", "Navigate", "Call", "Whatsapp", "AddToRoute", "ReturnOrder", "OpenDetails", "DeliveryFlowTitle", "NavToRestaurant", "ConfirmPickup", "NavToCustomer", "CompleteDelivery", "StepPickup", "StepDeliver", "PodTitle", "TakePhoto", "RetakePhoto", "PodCameraFailed", "PodPhotoFailed", "PodCameraRetry", "RecipientName", "LeftAtDoor", "EnterPin", "PaymentCollected", "CollectCash", "CollectCard", "AlreadyPaid", "NoPaymentDue", "ConfirmDelivery", "TrackPublishFailed", "TrackPublishUnsupported", "AskCashier", "PodCollectAck", "PodNoPhoto", "PodPinOptional", "Uploading", "RouteTitle", "BuildRoute", "OptimizeRoute", "ClearRoute", "RouteSummary", "RouteStraightLine", "RouteOpenNav", "RouteStops", "RouteError", "RouteNeedsStops", "MyLocation", "Restaurant", "MapLoadError", "EarningsTitle", "TodayDeliveries", "TodayTips", "TodayDistance", "CashToSettle", "History", "NoHistory", "SettingsTitle", "Language", "NavApp", "ShareLocation", "DeviceSection", "DeviceAutostart", "DeviceAutostartHint", "DeviceWifiKeepAlive", "DeviceWifiKeepAliveHint", "DeviceBackgroundMode", "DeviceBackgroundModeHint", "Version", "QrSignInTitle", "QrCameraPermNeeded", "QrGrantPermission", "QrEnterManually", "QrUseScanner", "QrEnterCodeTitle", "QrCodeLabel", "QrPinLabel", "QrAlignHint", "QrPinRequired", "QrInvalidPin", "QrExpired", "QrNotFound", "QrNotConnected", "StatusReturning", "StatusCancelled", "LcCustomerUnavailable", "LcReturnToVenue", "LcWaitUntil", "LcWaitOver", "LcCallVenue", "LcContactDispatcher", "LcReturning", "LcReturningCancelled", "LcNavigateVenue", "LcVenueNoCoords", "LcModalReturnHint", "LcReasonLabel", "LcNoteLabel", "LcSubmit", "LcCancel", "LcReasonNoAnswer", "LcReasonWrongAddress", "LcReasonRefused", "LcReasonAccessDenied", "LcReasonOther", "LcReasonCourierIssue", "LcStatePending", "LcStateUnconfirmed", "LcStateUnknown", "LcRecheck", "LcDismiss", "LcRejStale", "LcRejClosed", "LcRejAttemptOpen", "LcRejNoOpenAttempt", "LcRejReturnOpen", "LcRejNoOpenReturn", "LcRejGeneric", "LcRejForbidden", "LcRejNoSession", "LcDialogStale", "NotifChannelDeliveries", "NotifChannelDeliveriesDesc", "ShiftCloseTitle", "ShiftCloseBody", "ShiftCloseConfirm", "ShiftKeepOpen", "ShiftNotOpened", "ShiftNotClosed", "PodPinRequiredLabel", "PodPinRequiredHint", "PodPinAttemptsLeft", "PodPinBlocked", "PodPinWrongNotice", "PodPinMissingNotice", "PodPhotoRequiredLabel", "PodPhotoRequiredNotice", "PodPhotoQueuedNotice", "PodFromFile", "PodOpenCameraSettings", "PodNoCamera", "PodNoCameraAccess", "PodCameraUnavailable", "PodFileError", "PodFileDialogTitle", "PodFileFilterName" };
 
     public static string AppTitle => Table.Get("AppTitle");
 
@@ -175,6 +175,12 @@ public static class CourierStrings
 
     public static string PayOnline => Table.Get("PayOnline");
 
+    public static string PayPaidCard => Table.Get("PayPaidCard");
+
+    public static string PayPaidCash => Table.Get("PayPaidCash");
+
+    public static string PayPaid => Table.Get("PayPaid");
+
     public static string PaidLabel => Table.Get("PaidLabel");
 
     public static string PendingLabel => Table.Get("PendingLabel");
@@ -212,6 +218,12 @@ public static class CourierStrings
     public static string TakePhoto => Table.Get("TakePhoto");
 
     public static string RetakePhoto => Table.Get("RetakePhoto");
+
+    public static string PodCameraFailed => Table.Get("PodCameraFailed");
+
+    public static string PodPhotoFailed => Table.Get("PodPhotoFailed");
+
+    public static string PodCameraRetry => Table.Get("PodCameraRetry");
 
     public static string RecipientName => Table.Get("RecipientName");
 
@@ -254,6 +266,10 @@ public static class CourierStrings
     public static string ClearRoute => Table.Get("ClearRoute");
 
     public static string RouteSummary(object km, object min) => Table.Format("RouteSummary", ("km", km), ("min", min));
+
+    public static string RouteStraightLine => Table.Get("RouteStraightLine");
+
+    public static string RouteOpenNav => Table.Get("RouteOpenNav");
 
     public static string RouteStops => Table.Get("RouteStops");
 
@@ -408,6 +424,40 @@ public static class CourierStrings
     public static string LcRejNoSession => Table.Get("LcRejNoSession");
 
     public static string LcDialogStale => Table.Get("LcDialogStale");
+
+    public static string NotifChannelDeliveries => Table.Get("NotifChannelDeliveries");
+
+    public static string NotifChannelDeliveriesDesc => Table.Get("NotifChannelDeliveriesDesc");
+
+    public static string ShiftCloseTitle => Table.Get("ShiftCloseTitle");
+
+    public static string ShiftCloseBody => Table.Get("ShiftCloseBody");
+
+    public static string ShiftCloseConfirm => Table.Get("ShiftCloseConfirm");
+
+    public static string ShiftKeepOpen => Table.Get("ShiftKeepOpen");
+
+    public static string ShiftNotOpened => Table.Get("ShiftNotOpened");
+
+    public static string ShiftNotClosed => Table.Get("ShiftNotClosed");
+
+    public static string PodPinRequiredLabel => Table.Get("PodPinRequiredLabel");
+
+    public static string PodPinRequiredHint => Table.Get("PodPinRequiredHint");
+
+    public static string PodPinAttemptsLeft(object n) => Table.Format("PodPinAttemptsLeft", ("n", n));
+
+    public static string PodPinBlocked => Table.Get("PodPinBlocked");
+
+    public static string PodPinWrongNotice(object n) => Table.Format("PodPinWrongNotice", ("n", n));
+
+    public static string PodPinMissingNotice => Table.Get("PodPinMissingNotice");
+
+    public static string PodPhotoRequiredLabel => Table.Get("PodPhotoRequiredLabel");
+
+    public static string PodPhotoRequiredNotice => Table.Get("PodPhotoRequiredNotice");
+
+    public static string PodPhotoQueuedNotice => Table.Get("PodPhotoQueuedNotice");
 
     public static string PodFromFile => Table.Get("PodFromFile");
 
@@ -593,6 +643,12 @@ public static class CourierStrings
 
         public const string PayOnline = "PayOnline";
 
+        public const string PayPaidCard = "PayPaidCard";
+
+        public const string PayPaidCash = "PayPaidCash";
+
+        public const string PayPaid = "PayPaid";
+
         public const string PaidLabel = "PaidLabel";
 
         public const string PendingLabel = "PendingLabel";
@@ -630,6 +686,12 @@ public static class CourierStrings
         public const string TakePhoto = "TakePhoto";
 
         public const string RetakePhoto = "RetakePhoto";
+
+        public const string PodCameraFailed = "PodCameraFailed";
+
+        public const string PodPhotoFailed = "PodPhotoFailed";
+
+        public const string PodCameraRetry = "PodCameraRetry";
 
         public const string RecipientName = "RecipientName";
 
@@ -672,6 +734,10 @@ public static class CourierStrings
         public const string ClearRoute = "ClearRoute";
 
         public const string RouteSummary = "RouteSummary";
+
+        public const string RouteStraightLine = "RouteStraightLine";
+
+        public const string RouteOpenNav = "RouteOpenNav";
 
         public const string RouteStops = "RouteStops";
 
@@ -826,6 +892,40 @@ public static class CourierStrings
         public const string LcRejNoSession = "LcRejNoSession";
 
         public const string LcDialogStale = "LcDialogStale";
+
+        public const string NotifChannelDeliveries = "NotifChannelDeliveries";
+
+        public const string NotifChannelDeliveriesDesc = "NotifChannelDeliveriesDesc";
+
+        public const string ShiftCloseTitle = "ShiftCloseTitle";
+
+        public const string ShiftCloseBody = "ShiftCloseBody";
+
+        public const string ShiftCloseConfirm = "ShiftCloseConfirm";
+
+        public const string ShiftKeepOpen = "ShiftKeepOpen";
+
+        public const string ShiftNotOpened = "ShiftNotOpened";
+
+        public const string ShiftNotClosed = "ShiftNotClosed";
+
+        public const string PodPinRequiredLabel = "PodPinRequiredLabel";
+
+        public const string PodPinRequiredHint = "PodPinRequiredHint";
+
+        public const string PodPinAttemptsLeft = "PodPinAttemptsLeft";
+
+        public const string PodPinBlocked = "PodPinBlocked";
+
+        public const string PodPinWrongNotice = "PodPinWrongNotice";
+
+        public const string PodPinMissingNotice = "PodPinMissingNotice";
+
+        public const string PodPhotoRequiredLabel = "PodPhotoRequiredLabel";
+
+        public const string PodPhotoRequiredNotice = "PodPhotoRequiredNotice";
+
+        public const string PodPhotoQueuedNotice = "PodPhotoQueuedNotice";
 
         public const string PodFromFile = "PodFromFile";
 
