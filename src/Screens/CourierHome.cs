@@ -142,7 +142,7 @@ namespace PelneVex.Screens
             _ => _tabs
         };
 
-        private void OnChanged(CourierUiState _)
+        private void OnChanged(CourierUiState state)
         {
             if (!Dispatcher.CheckAccess())
             {
