@@ -36,7 +36,13 @@ public class StringsTests
     [Fact]
     public void LanguageSwitchChangesTabTitles()
     {
-        Assert.Equal(3, new[] { In("en")["TabOrders"], In("ru")["TabOrders"], In("ka")["TabOrders"] }.Distinct().Count());
+        var titles = new[] { "en", "ru", "ka" }.Select(code =>
+        {
+            GarvoraLanguage.Current = GarvoraLanguage.Of(code);
+            return CourierStrings.TabOrders;
+        }).ToList();
+        GarvoraLanguage.Current = null;
+        Assert.Equal(3, titles.Distinct().Count());
     }
 
     [Fact]
