@@ -44,6 +44,7 @@ public sealed class CourierWindow : Window
     public async Task SignOutAsync()
     {
         if (_host is not { } host) return;
+        _host = null;
         try
         {
             await host.Push.SignOutAsync(() => _auth.Sessions.SignOutAsync());
@@ -54,7 +55,6 @@ public sealed class CourierWindow : Window
             await _auth.Sessions.SignOutAsync();
         }
         ShowSignIn();
-        _host = null;
         host.Dispose();
     }
 

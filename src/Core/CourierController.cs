@@ -218,7 +218,7 @@ public sealed class CourierController : IDisposable
             }
             catch (CourierApiException e)
             {
-                var notice = NoticeOf(e.Code, action is null ? CourierNotice.LoadError : CourierNotice.LcRejGeneric);
+                var notice = NoticeOf(e.Code, CourierNotice.LcRejGeneric);
                 Update(s => Mark(s, ActionPhase.Failed, e.Code) with { Notice = notice });
                 await RefreshAsync(ct);
             }
@@ -364,7 +364,7 @@ public sealed class CourierController : IDisposable
         catch (Exception e) when (e is CourierApiException || Dropped(e))
         {
             _log.Warn("courier", active ? "SOS not sent" : "SOS not cleared", e);
-            Update(s => s with { Notice = CourierNotice.LoadError });
+            Update(s => s with { Notice = CourierNotice.ActionNotSaved });
         }
     });
 
@@ -480,7 +480,7 @@ public sealed class CourierController : IDisposable
     {
         "taken_by_other" => CourierNotice.OrderTakenByOther,
         "unavailable" or "not_ready" => CourierNotice.OrderUnavailable,
-        "stale" => CourierNotice.LcRejStale,
+        "stale" or "not_taken" or "not_picked_up" => CourierNotice.LcRejStale,
         "closed" => CourierNotice.LcRejClosed,
         "attempt_open" => CourierNotice.LcRejAttemptOpen,
         "no_open_attempt" => CourierNotice.LcRejNoOpenAttempt,

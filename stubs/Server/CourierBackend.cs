@@ -64,6 +64,7 @@ public static class CourierBackend
         var dispatch = app.MapGroup("/dispatch/orders");
         dispatch.MapPost("/{id}/ready", (string id) => store.Run(() => store.MakeReady(id)));
         dispatch.MapPost("/{id}/cancel", (string id) => store.Run(() => store.Cancel(id)));
+        dispatch.MapPost("/{id}/returned", (string id) => store.Run(() => store.TakeBack(id)));
         return app;
     }
 }

@@ -239,6 +239,15 @@ sealed class DeliveryStore
         return ready;
     }
 
+    /// <summary>The venue took a returned order back.</summary>
+    public CourierOrder TakeBack(string id)
+    {
+        var o = Find(id);
+        if (o.Status != Returning)
+            throw new Refusal(409, "not_returning");
+        return Save(o with { Status = OrderStatus.Returned });
+    }
+
     public CourierOrder Cancel(string id)
     {
         var o = Find(id);
@@ -316,7 +325,7 @@ sealed class DeliveryStore
     void Notify(string kind, CourierOrder o, IEnumerable<Courier> to)
     {
         foreach (var courier in to)
-            courier.Inbox.Add(new InboxItem((courier.Inbox.Count + 1).ToString(), new()
+            courier.Inbox.Add(new InboxItem(Guid.NewGuid().ToString("N"), new()
             {
                 ["kind"] = kind, ["orderId"] = o.OrderId, ["orderNumber"] = o.OrderNumber?.ToString() ?? "",
             }));

@@ -172,6 +172,15 @@ public class ProjectionTests
     }
 
     [Fact]
+    public void ProofCoversOnlyAPickedUpOrder()
+    {
+        var nav = new CourierScreenNav();
+        nav.OpenPod("a");
+        Assert.Equal(CourierOverlay.Proof, nav.Overlay(Ui(Order("a", OrderStatus.PickedUp, "me")), Now));
+        Assert.Equal(CourierOverlay.Flow, nav.Overlay(Ui(Order("a", OrderStatus.Returning, "me")), Now));
+    }
+
+    [Fact]
     public void DeepLinkOpensAListedOrderAndReturnsAnUnlistedOne()
     {
         var nav = new CourierScreenNav();
@@ -228,6 +237,7 @@ public class ProjectionTests
         var m = RouteMapProjection.Of(ui);
         Assert.Equal(3, m.Stops.Count); // venue + customer of t, customer of d
         Assert.Equal((true, false, true, false), (m.CanBuild, m.CanOptimize, m.CanClear, m.Empty));
+        Assert.True(RouteMapProjection.Of(ui with { RouteSelection = [] }).CanBuild);
         Assert.True(RouteMapProjection.Of(ui with { RouteSelection = ["d", "t"] }).CanOptimize);
         Assert.False(RouteMapProjection.Of(ui with { RouteLoading = true }).CanBuild);
         Assert.Equal("d", RouteMapProjection.OrderToOpen(ui, m.Stops.Single(s => s.Kind == CourierMapStopKind.Dropoff && s.Selected).Id));

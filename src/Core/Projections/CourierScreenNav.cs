@@ -69,7 +69,7 @@ public sealed class CourierScreenNav
     }
 
     public CourierOverlay Overlay(CourierUiState ui, long nowMs) =>
-        PodOrderId is { } pod && ui.OrderById(pod) is not null ? CourierOverlay.Proof
+        PodOrderId is { } pod && ui.OrderById(pod) is { Status: Garvora.Delivery.Models.OrderStatus.PickedUp } ? CourierOverlay.Proof
         : SelectedOrderId is not null ? CourierOverlay.Flow
         : CourierOverlay.None;
 

@@ -43,12 +43,12 @@ public sealed record CourierRouteMapView(
 
 public static class RouteMapProjection
 {
-    /// <summary>My active orders' stops plus my own position; the route is built over the selected orders' stops.</summary>
+    /// <summary>My active orders' stops plus my own position; the route is built over the selected orders' stops, or all of them.</summary>
     public static CourierRouteMapView Of(CourierUiState ui)
     {
         var mine = ui.Orders.Where(o => OrderRules.IsMineActive(ui, o)).ToList();
         var stops = mine.SelectMany(o => OrderRules.StopsOf(o, ui.RouteSelection.Contains(o.OrderId))).ToList();
-        int candidates = stops.Count(s => s.Selected);
+        int candidates = ui.RouteSelection.Count > 0 ? stops.Count(s => s.Selected) : stops.Count;
         if (ui.LastLocation is { } me)
             stops.Add(new("me", me.Lat, me.Lng, CourierMapStopKind.Courier, ui.MyName, "", false));
         return new(

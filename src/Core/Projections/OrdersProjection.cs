@@ -155,7 +155,7 @@ public static class OrdersProjection
             CashToSettleText = cashSum > 0 ? cash : null,
             SnapshotBanner = ui.Snapshot,
             SnapshotAtMs = ui.FeedAtMs,
-            TrackingGrantCta = ui.TrackingDenied,
+            TrackingGrantCta = ui.TrackingDenied || ui.TrackingBlocked,
         };
     }
 
