@@ -384,7 +384,7 @@ public sealed class CourierController : IDisposable
         var ui = Ui;
         var picked = ui.RouteSelection.Count > 0
             ? ui.RouteSelection.Select(id => ui.Orders.FirstOrDefault(o => o.OrderId == id)).OfType<CourierOrder>().ToList()
-            : ui.Orders.Where(o => o.CourierId == ui.MyId && o.Status is OrderStatus.Taken or OrderStatus.PickedUp or OrderStatus.Returning).ToList();
+            : ui.Orders.Where(o => OrderRules.IsMineActive(ui, o)).ToList();
         var stops = picked
             .Select(o => (o.OrderId, At: o.Status == OrderStatus.PickedUp ? o.Location : o.VenueLocation))
             .Where(s => s.At is not null)
@@ -476,7 +476,7 @@ public sealed class CourierController : IDisposable
     }
 
     /// <summary>The notice a backend refusal code names; <paramref name="other"/> for the rest.</summary>
-    static CourierNotice NoticeOf(string code, CourierNotice other) => code switch
+    internal static CourierNotice NoticeOf(string code, CourierNotice other) => code switch
     {
         "taken_by_other" => CourierNotice.OrderTakenByOther,
         "unavailable" or "not_ready" => CourierNotice.OrderUnavailable,

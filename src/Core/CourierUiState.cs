@@ -12,7 +12,6 @@ public enum CourierNotice
     OrderHandedOver,
     ActionNotSaved,
     ActionVerifyUnknown,
-    ActionSuperseded,
     PaymentRejected,
     ActionPendingBlocked,
     LcRejStale,
@@ -24,12 +23,10 @@ public enum CourierNotice
     LcRejGeneric,
     LcRejForbidden,
     LcRejNoSession,
-    LcDialogStale,
     ShiftNotOpened,
     ShiftNotClosed,
     PodPinMissing,
     PodPinWrong,
-    PodPhotoRequired,
     LoadError,
 }
 

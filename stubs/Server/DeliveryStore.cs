@@ -111,7 +111,7 @@ sealed class DeliveryStore
         var courier = _couriers[me];
         var orders = _orders.Values.Where(o => o.CourierId is null
             ? o.Status is Preparing or Ready
-            : o.CourierId == me && o.Status is Taken or OrderStatus.PickedUp or Returning).ToList();
+            : InHand(o, me)).ToList();
         var today = new DateTimeOffset(DateTime.UtcNow.Date, TimeSpan.Zero).ToUnixTimeMilliseconds();
         var history = _orders.Values.Where(o => o.CourierId == me && o.Status == Delivered && o.DeliveredAtMs >= today)
             .OrderByDescending(o => o.DeliveredAtMs).ToList();
@@ -209,7 +209,7 @@ sealed class DeliveryStore
 
     public object Shift(string me, bool online)
     {
-        if (!online && _orders.Values.Any(o => o.CourierId == me && o.Status is Taken or OrderStatus.PickedUp or Returning))
+        if (!online && _orders.Values.Any(o => InHand(o, me)))
             throw new Refusal(409, "orders_in_hand");
         _couriers[me].Online = online;
         return new { online };
@@ -293,6 +293,8 @@ sealed class DeliveryStore
             + Math.Cos(Rad(a.Lat)) * Math.Cos(Rad(b.Lat)) * Math.Pow(Math.Sin(Rad(b.Lng - a.Lng) / 2), 2);
         return 2 * 6371.0 * Math.Asin(Math.Sqrt(h));
     }
+
+    static bool InHand(CourierOrder o, string me) => o.CourierId == me && o.Status is Taken or OrderStatus.PickedUp or Returning;
 
     static bool Closed(CourierOrder o) => o.Cancelled || o.Status is Delivered or Returned or Cancelled;
 

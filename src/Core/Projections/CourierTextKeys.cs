@@ -15,7 +15,6 @@ public static class CourierTextKeys
         CourierNotice.OrderHandedOver => K.OrderHandedOver,
         CourierNotice.ActionNotSaved => K.ActionNotSaved,
         CourierNotice.ActionVerifyUnknown => K.ActionVerifyUnknown,
-        CourierNotice.ActionSuperseded => K.ActionSuperseded,
         CourierNotice.PaymentRejected => K.PaymentRejected,
         CourierNotice.ActionPendingBlocked => K.ActionPendingBlocked,
         CourierNotice.LcRejStale => K.LcRejStale,
@@ -26,12 +25,10 @@ public static class CourierTextKeys
         CourierNotice.LcRejNoOpenReturn => K.LcRejNoOpenReturn,
         CourierNotice.LcRejForbidden => K.LcRejForbidden,
         CourierNotice.LcRejNoSession => K.LcRejNoSession,
-        CourierNotice.LcDialogStale => K.LcDialogStale,
         CourierNotice.ShiftNotOpened => K.ShiftNotOpened,
         CourierNotice.ShiftNotClosed => K.ShiftNotClosed,
         CourierNotice.PodPinMissing => K.PodPinMissingNotice,
         CourierNotice.PodPinWrong => K.QrInvalidPin,
-        CourierNotice.PodPhotoRequired => K.PodPhotoRequiredNotice,
         CourierNotice.LoadError => K.LoadError,
         _ => K.LcRejGeneric,
     };
@@ -88,21 +85,7 @@ public static class CourierTextKeys
         CourierLifecycle.ActionPhase.Pending => K.LcStatePending,
         CourierLifecycle.ActionPhase.Unconfirmed => K.LcStateUnconfirmed,
         CourierLifecycle.ActionPhase.Overdue => K.LcStateUnknown,
-        _ => Rejection(action.Rejection),
-    };
-
-    /// <summary>A backend refusal code of a lifecycle report.</summary>
-    static string Rejection(string? code) => code switch
-    {
-        "stale" => K.LcRejStale,
-        "closed" => K.LcRejClosed,
-        "attempt_open" => K.LcRejAttemptOpen,
-        "no_open_attempt" => K.LcRejNoOpenAttempt,
-        "return_open" => K.LcRejReturnOpen,
-        "no_open_return" => K.LcRejNoOpenReturn,
-        "forbidden" => K.LcRejForbidden,
-        "no_session" => K.LcRejNoSession,
-        _ => K.LcRejGeneric,
+        _ => Notice(CourierController.NoticeOf(action.Rejection ?? "", CourierNotice.LcRejGeneric)),
     };
 
     public static string Reason(string code) => code switch

@@ -11,7 +11,7 @@ public sealed record CourierMapStop(string Id, double Lat, double Lng, CourierMa
 /// <summary>Where to drive: the URIs a navigator app accepts, the chosen app first, then the other apps' web pages.</summary>
 public sealed record CourierNavTarget(LatLng Destination)
 {
-    static readonly string[] Apps = ["google", "waze", "bing"];
+    internal static readonly (string Id, string Label)[] Apps = [("google", "Google Maps"), ("waze", "Waze"), ("bing", "Bing Maps")];
 
     public IEnumerable<string> Candidates(string navApp)
     {
@@ -23,8 +23,8 @@ public sealed record CourierNavTarget(LatLng Destination)
             "bing" => ["bingmaps:?rtp=~pos." + pos, "https://www.bing.com/maps?rtp=~pos." + pos],
             _ => ["https://www.google.com/maps/dir/?api=1&destination=" + ll],
         };
-        string first = Apps.Contains(navApp) ? navApp : "google";
-        return Of(first).Concat(Apps.Where(a => a != first).Select(a => Of(a)[^1]));
+        string first = Apps.Any(a => a.Id == navApp) ? navApp : "google";
+        return Of(first).Concat(Apps.Where(a => a.Id != first).Select(a => Of(a.Id)[^1]));
     }
 
     static string Num(double v) => v.ToString("0.######", CultureInfo.InvariantCulture);
@@ -79,7 +79,7 @@ public sealed record CourierSettingsView(IReadOnlyList<NavAppOption> NavApps);
 public static class SettingsProjection
 {
     public static CourierSettingsView Of(CourierPrefs prefs, CourierUiState ui) => new(
-        new[] { ("google", "Google Maps"), ("waze", "Waze"), ("bing", "Bing Maps") }
-            .Select(a => new NavAppOption(a.Item1, a.Item2, prefs.NavApp == a.Item1))
+        CourierNavTarget.Apps
+            .Select(a => new NavAppOption(a.Id, a.Label, prefs.NavApp == a.Id))
             .ToList());
 }
