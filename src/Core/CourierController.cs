@@ -382,9 +382,7 @@ public sealed class CourierController : IDisposable
     public void BuildRoute(bool optimize)
     {
         var ui = Ui;
-        var picked = ui.RouteSelection.Count > 0
-            ? ui.RouteSelection.Select(id => ui.Orders.FirstOrDefault(o => o.OrderId == id)).OfType<CourierOrder>().ToList()
-            : ui.Orders.Where(o => OrderRules.IsMineActive(ui, o)).ToList();
+        var picked = OrderRules.RouteOrders(ui);
         var stops = picked
             .Select(o => (o.OrderId, At: o.Status == OrderStatus.PickedUp ? o.Location : o.VenueLocation))
             .Where(s => s.At is not null)

@@ -236,8 +236,9 @@ public class ProjectionTests
         var ui = Ui(Order("t", OrderStatus.Taken, "me"), Order("d", OrderStatus.PickedUp, "me"), Order("r", OrderStatus.Ready)) with { RouteSelection = ["d"] };
         var m = RouteMapProjection.Of(ui);
         Assert.Equal(3, m.Stops.Count); // venue + customer of t, customer of d
-        Assert.Equal((true, false, true, false), (m.CanBuild, m.CanOptimize, m.CanClear, m.Empty));
-        Assert.True(RouteMapProjection.Of(ui with { RouteSelection = [] }).CanBuild);
+        Assert.Equal((1, true, false, true, false), (m.StopCount, m.CanBuild, m.CanOptimize, m.CanClear, m.Empty));
+        var all = RouteMapProjection.Of(ui with { RouteSelection = [] });
+        Assert.Equal((2, true, true), (all.StopCount, all.CanBuild, all.CanOptimize));
         Assert.True(RouteMapProjection.Of(ui with { RouteSelection = ["d", "t"] }).CanOptimize);
         Assert.False(RouteMapProjection.Of(ui with { RouteLoading = true }).CanBuild);
         Assert.Equal("d", RouteMapProjection.OrderToOpen(ui, m.Stops.Single(s => s.Kind == CourierMapStopKind.Dropoff && s.Selected).Id));

@@ -43,20 +43,20 @@ public sealed record CourierRouteMapView(
 
 public static class RouteMapProjection
 {
-    /// <summary>My active orders' stops plus my own position; the route is built over the selected orders' stops, or all of them.</summary>
+    /// <summary>My active orders' stops plus my own position; the route is built over the selected orders, or all of them.</summary>
     public static CourierRouteMapView Of(CourierUiState ui)
     {
         var mine = ui.Orders.Where(o => OrderRules.IsMineActive(ui, o)).ToList();
         var stops = mine.SelectMany(o => OrderRules.StopsOf(o, ui.RouteSelection.Contains(o.OrderId))).ToList();
-        int candidates = ui.RouteSelection.Count > 0 ? stops.Count(s => s.Selected) : stops.Count;
+        int count = OrderRules.RouteOrders(ui).Count;
         if (ui.LastLocation is { } me)
             stops.Add(new("me", me.Lat, me.Lng, CourierMapStopKind.Courier, ui.MyName, "", false));
         return new(
             stops,
-            ui.RouteSelection.Count,
+            count,
             ui.RouteLoading,
-            candidates >= 1 && !ui.RouteLoading,
-            candidates >= 2 && !ui.RouteLoading,
+            count >= 1 && !ui.RouteLoading,
+            count >= 2 && !ui.RouteLoading,
             ui.RouteSelection.Count > 0 || ui.Route is not null || ui.RouteError is not null,
             ui.Route,
             ui.RouteError,

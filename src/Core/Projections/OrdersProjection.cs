@@ -84,6 +84,11 @@ internal static class OrderRules
     public static bool IsMineActive(CourierUiState ui, CourierOrder o) =>
         IsMine(ui, o) && o.Status is OrderStatus.Taken or OrderStatus.PickedUp or OrderStatus.Returning;
 
+    /// <summary>The orders a route is built over: the selected ones, else my active ones.</summary>
+    public static List<CourierOrder> RouteOrders(CourierUiState ui) => ui.RouteSelection.Count > 0
+        ? ui.RouteSelection.Select(id => ui.Orders.FirstOrDefault(o => o.OrderId == id)).OfType<CourierOrder>().ToList()
+        : ui.Orders.Where(o => IsMineActive(ui, o)).ToList();
+
     public static bool IsOpen(CourierOrder o) =>
         o.Status is not (OrderStatus.Delivered or OrderStatus.Returned or OrderStatus.Cancelled);
 
