@@ -384,9 +384,9 @@ public sealed class CourierController : IDisposable
         var ui = Ui;
         var picked = OrderRules.RouteOrders(ui);
         var stops = picked
-            .Select(o => (o.OrderId, At: o.Status == OrderStatus.PickedUp ? o.Location : o.VenueLocation))
-            .Where(s => s.At is not null)
-            .Select(s => new RouteStopRef(s.OrderId, s.At!.Value))
+            .Select(o => (o.OrderId, Nav: OrderRules.NavOf(o)))
+            .Where(s => s.Nav is not null)
+            .Select(s => new RouteStopRef(s.OrderId, s.Nav!.Destination))
             .ToList();
         if (stops.Count == 0)
         {
