@@ -87,7 +87,7 @@ public sealed class CourierController : IDisposable
             var feed = await _api.FeedAsync(ct);
             var now = Now;
             ApplyFeed(seq, s => With(s, feed) with { FeedAtMs = now, Snapshot = false, Socket = WsState.Connected });
-            SaveCache(new FeedCache(now, feed));
+            if (Volatile.Read(ref _feedApplied) == seq) SaveCache(new FeedCache(now, feed));
             if (feed.Online) EnsureTracking();
         }
         catch (CourierApiException e)
@@ -123,7 +123,7 @@ public sealed class CourierController : IDisposable
         Orders = f.Orders,
         History = f.History,
         HistoryDeferred = f.HistoryDeferred,
-        RouteSelection = [.. s.RouteSelection.Where(id => f.Orders.Any(o => o.OrderId == id))],
+        RouteSelection = [.. s.RouteSelection.Where(id => f.Orders.Any(o => o.OrderId == id && OrderRules.IsMineActive(s with { MyId = f.CourierId }, o)))],
     };
 
     void SaveCache(FeedCache cache)
@@ -375,6 +375,7 @@ public sealed class CourierController : IDisposable
         RouteSelection = s.RouteSelection.Contains(orderId) ? [.. s.RouteSelection.Where(id => id != orderId)] : [.. s.RouteSelection, orderId],
         Route = null,
         RouteError = null,
+        RouteLoading = false,
     });
 
     /// <summary>A route over the selected orders (or, with none selected, my active ones) from my last position:
@@ -399,11 +400,11 @@ public sealed class CourierController : IDisposable
             RoutePlan? plan = null;
             try { plan = await _api.RouteAsync(new RouteRequest(stops, optimize, ui.LastLocation), ct); }
             catch (Exception e) when (e is CourierApiException || Dropped(e)) { _log.Warn("courier", "route not built", e); }
-            Update(s => s with { RouteLoading = false, Route = plan, RouteError = plan is null ? "failed" : null });
+            Update(s => !s.RouteLoading ? s : s with { RouteLoading = false, Route = plan, RouteError = plan is null ? "failed" : null });
         });
     }
 
-    public void ClearRoute() => Update(s => s with { RouteSelection = [], Route = null, RouteError = null });
+    public void ClearRoute() => Update(s => s with { RouteSelection = [], Route = null, RouteError = null, RouteLoading = false });
 
     // ----------------------------------------------------------- tracking
 

@@ -265,8 +265,7 @@ namespace PelneVex.Screens
                 Controller.TriggerSos();
                 if (!Controller.Ui.Online) Controller.GoOnline();
 
-                var uri = "tel:" + UriLauncher.EmergencyNumber();
-                if (UriLauncher.CanOpen(uri)) UriLauncher.Open(uri);
+                Dial("tel:" + UriLauncher.EmergencyNumber());
             }
             finally
             {
@@ -390,7 +389,7 @@ namespace PelneVex.Screens
 
                 // Prefer the id recreated twin.
                 if (!screenChanged && anchor is string id && id.Length > 0
-                    && FindById(_stage, id) is { } twin
+                    && FindById(this, id) is { } twin
                     && twin.Focus())
                 {
                     return;

@@ -74,7 +74,10 @@ public sealed class EarningsView : UserControl
             panel.Children.Add(Kit.Card(Kit.Split(left, price)));
         }
 
-        Content = Kit.Page(panel, 760);
+        double keep = (Content as ScrollViewer)?.VerticalOffset ?? 0;
+        ScrollViewer page = Kit.Page(panel, 760);
+        Content = page;
+        page.ScrollToVerticalOffset(keep);
     }
 
     private static System.Windows.Controls.DockPanel Stat(string label, string value)

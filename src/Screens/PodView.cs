@@ -24,6 +24,7 @@ public sealed class PodView : UserControl
     readonly TextBox _recipient;
     readonly ActionCheckBox _leftAtDoor;
     readonly TextBox _pin;
+    readonly TextBlock _pinHint;
     readonly ContentControl _payment;
     readonly ContentControl _summary;
     readonly LoadingButton _confirm;
@@ -96,7 +97,9 @@ public sealed class PodView : UserControl
         panel.Children.Add(Field(CourierStrings.RecipientName, _recipient));
         _leftAtDoor.Margin = new Thickness(0, 8, 0, 0);
         panel.Children.Add(_leftAtDoor);
-        panel.Children.Add(Field(CourierStrings.EnterPin, _pin, CourierStrings.PodPinOptional));
+        var pinField = Field(CourierStrings.EnterPin, _pin, CourierStrings.PodPinOptional);
+        _pinHint = (TextBlock)pinField.Children[^1];
+        panel.Children.Add(pinField);
         var divider = new Border { Margin = new Thickness(0, 12, 0, 8) };
         divider.SetResourceReference(FrameworkElement.StyleProperty, "Garvora.Divider");
         panel.Children.Add(divider);
@@ -174,7 +177,7 @@ public sealed class PodView : UserControl
                 var ack = new ActionCheckBox(on =>
                 {
                     _state = PodPayment.Acknowledge(_state, on);
-                    Render(_home.Controller.Ui);
+                    _home.Render();
                 })
                 {
                     Content = $"{CourierStrings.PodCollectAck}: {view.AmountText}",
@@ -226,11 +229,12 @@ public sealed class PodView : UserControl
                 "💵 ✓ " + CourierStrings.AlreadyPaid,
             _ => "💵 " + CourierStrings.NoPaymentDue
         };
+        _pinHint.Text = order.PinRequired ? CourierStrings.PodPinRequiredHint : CourierStrings.PodPinOptional;
         _summary.Content = Kit.Card(Kit.Column(
             Kit.Caption(paymentSummary),
             Kit.Caption(
                 "📷 " + (view.HasPhoto ? "✓" : CourierStrings.PodNoPhoto)),
-            Kit.Caption("🔑 PIN: " + CourierStrings.PodPinOptional)));
+            Kit.Caption("🔑 " + (order.PinRequired ? CourierStrings.PodPinRequiredLabel : "PIN: " + CourierStrings.PodPinOptional))));
     }
 
     RadioButton Method(string method, string label)
@@ -251,7 +255,7 @@ public sealed class PodView : UserControl
             }
             _state = PodPayment.SelectMethod(_state, method);
             // Re-render after the RadioButton's own checked routing settles.
-            Dispatcher.BeginInvoke(() => Render(_home.Controller.Ui));
+            Dispatcher.BeginInvoke(() => _home.Render());
         };
         return radio;
     }

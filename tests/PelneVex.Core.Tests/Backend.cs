@@ -51,9 +51,10 @@ sealed class Backend : IAsyncDisposable
         return auth;
     }
 
-    public CourierController NewController(ICourierPush? push = null)
+    public CourierController NewController(ICourierPush? push = null, HttpMessageHandler? handler = null)
     {
-        var controller = new CourierController(new CourierApi(Auth, _drop is null ? null : new HttpClient(_drop)), Prefs, Location, Bus, push,
+        handler ??= _drop;
+        var controller = new CourierController(new CourierApi(Auth, handler is null ? null : new HttpClient(handler)), Prefs, Location, Bus, push,
             Path.Combine(_dir, "cache"), new FileCoreLog(new AppDataLayout(_dir)));
         _controllers.Add(controller);
         return controller;
@@ -124,6 +125,27 @@ sealed class DropAnswers() : DelegatingHandler(new SocketsHttpHandler())
         if (!Armed) return response;
         response.Dispose();
         throw new HttpRequestException("answer lost");
+    }
+}
+
+/// <summary>Holds back the first answer to <paramref name="path"/> until released.</summary>
+sealed class HoldAnswer(string path) : DelegatingHandler(new SocketsHttpHandler())
+{
+    int _held;
+
+    public TaskCompletionSource Held { get; } = new();
+    public TaskCompletionSource Release { get; } = new();
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+    {
+        var response = await base.SendAsync(request, ct);
+        if (request.RequestUri!.AbsolutePath.EndsWith(path) && Interlocked.Exchange(ref _held, 1) == 0)
+        {
+            await response.Content.LoadIntoBufferAsync(ct);
+            Held.SetResult();
+            await Release.Task;
+        }
+        return response;
     }
 }
 

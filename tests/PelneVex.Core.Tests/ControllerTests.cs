@@ -24,7 +24,16 @@ public class ControllerTests
     public async Task RefreshWithTheServerDownShowsTheCachedFeedAsSnapshotWithItsTime()
     {
         await using var b = await Backend.StartAsync();
-        var cachedAt = b.Controller.Ui.FeedAtMs;
+        // A feed asked for before a take and answered after it is neither shown nor cached.
+        var hold = new HoldAnswer("/courier/feed");
+        var c = b.NewController(handler: hold);
+        c.Refresh(true);
+        await hold.Held.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        c.TakeOrder(b.Controller.Ui.OrderById("ready")!);
+        var cachedAt = (await c.Until(s => s.OrderById("ready") is { Status: OrderStatus.Taken })).FeedAtMs;
+        hold.Release.SetResult();
+        await Task.Delay(500);
+        Assert.Equal(OrderStatus.Taken, c.Ui.OrderById("ready")!.Status);
         await b.StopAsync();
 
         b.Controller.Refresh(true);
@@ -34,7 +43,7 @@ public class ControllerTests
         var reopened = b.NewController();
         reopened.Refresh(true);
         var ui = await reopened.Until(s => s.Snapshot);
-        Assert.Equal((cachedAt, WsState.Disconnected, 5), (ui.FeedAtMs, ui.Socket, ui.Orders.Count));
+        Assert.Equal((cachedAt, WsState.Disconnected, 5, OrderStatus.Taken), (ui.FeedAtMs, ui.Socket, ui.Orders.Count, ui.OrderById("ready")!.Status));
     }
 
     [Fact]
@@ -99,8 +108,10 @@ public class ControllerTests
     public async Task ReturnOrderPutsItBackInThePool()
     {
         await using var b = await Backend.StartAsync();
+        b.Controller.ToggleRouteSelection("taken");
         b.Controller.ReturnOrder(b.Controller.Ui.OrderById("taken")!);
-        await b.Controller.Until(s => s.OrderById("taken") is { Status: OrderStatus.Ready, CourierId: null });
+        var ui = await b.Controller.Until(s => s.OrderById("taken") is { Status: OrderStatus.Ready, CourierId: null });
+        Assert.Empty(ui.RouteSelection);
     }
 
     // ----------------------------------------------------------- lifecycle
@@ -238,6 +249,19 @@ public class ControllerTests
 
         c.ClearRoute();
         Assert.Equal((0, null, null), (c.Ui.RouteSelection.Count, c.Ui.Route, c.Ui.RouteError));
+
+        // A build still under way when the route is cleared does not bring it back.
+        var hold = new HoldAnswer("/courier/route");
+        var held = b.NewController(handler: hold);
+        held.Refresh(true);
+        await held.Until(s => s.FeedAtMs is not null);
+        held.ToggleRouteSelection("taken");
+        held.BuildRoute(false);
+        await hold.Held.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        held.ClearRoute();
+        hold.Release.SetResult();
+        await Task.Delay(500);
+        Assert.Equal((null, false), (held.Ui.Route, held.Ui.RouteLoading));
     }
 
     [Fact]

@@ -161,6 +161,8 @@ public class ProjectionTests
         Assert.Null(nav.Sync(Ui(Order("a", OrderStatus.Taken, "me")), Now));
         Assert.Equal(CourierNotice.OrderUnavailable, nav.Sync(Ui(), Now));
         Assert.Equal((null, CourierOverlay.None), (nav.Sync(Ui(), Now), nav.Overlay(Ui(), Now)));
+        nav.OpenOrder("a");
+        Assert.Equal(CourierNotice.OrderUnavailable, nav.Sync(Ui(Order("a", OrderStatus.Cancelled, "me")), Now));
 
         nav.OpenPod("a");
         nav.BeginPod();

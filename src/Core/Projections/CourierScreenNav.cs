@@ -47,10 +47,10 @@ public sealed class CourierScreenNav
         SelectedOrderId = null;
     }
 
-    /// <summary>Closes the open order once it left the feed, and says why, once.</summary>
+    /// <summary>Closes the open order once it left the feed or closed, and says why, once.</summary>
     public CourierNotice? Sync(CourierUiState ui, long nowMs)
     {
-        if (PodBusy || !FeedKnown(ui) || (SelectedOrderId ?? PodOrderId) is not { } id || ui.Orders.Any(o => o.OrderId == id))
+        if (PodBusy || !FeedKnown(ui) || (SelectedOrderId ?? PodOrderId) is not { } id || ui.Orders.Any(o => o.OrderId == id && OrderRules.IsOpen(o)))
             return null;
         SelectedOrderId = null;
         PodOrderId = null;

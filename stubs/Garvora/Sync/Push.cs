@@ -175,9 +175,13 @@ public sealed class PushInstallations(
         return fresh;
     }
 
-    /// <summary>True when the push (by its "id", if it has one) was not seen before; it is remembered.</summary>
-    public Task<bool> OnPushAsync(IReadOnlyDictionary<string, string> data, CancellationToken ct) =>
-        Task.FromResult(!data.TryGetValue("id", out var id) || Remember(id));
+    /// <summary>True when the push (by its "id", if it has one) was not seen before; it is remembered and signalled.</summary>
+    public Task<bool> OnPushAsync(IReadOnlyDictionary<string, string> data, CancellationToken ct)
+    {
+        var fresh = !data.TryGetValue("id", out var id) || Remember(id);
+        if (fresh) Signal?.Invoke(data);
+        return Task.FromResult(fresh);
+    }
 
     /// <summary>Removes the installation from the backend (failures ignored), forgets the state, then clears the session.</summary>
     public async Task SignOutAsync(Func<Task> clear, CancellationToken ct)
