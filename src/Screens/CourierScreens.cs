@@ -13,7 +13,7 @@ using PelneVex.Strings;
 using Garvora.UI.Controls;
 using MapStop  = Garvora.Delivery.Windows.Map.MapStop;
 using MapKind  = Garvora.Delivery.Windows.Map.MapStopKind;
-using LifecycleProjection = Garvora.Delivery.Lifecycle.CourierLifecycle;
+using Garvora.Delivery.Lifecycle;
 
 namespace PelneVex.Screens;
 
@@ -80,9 +80,9 @@ public sealed class EarningsView : UserControl
         page.ScrollToVerticalOffset(keep);
     }
 
-    private static System.Windows.Controls.DockPanel Stat(string label, string value)
+    private static DockPanel Stat(string label, string value)
     {
-        System.Windows.Controls.DockPanel row = Kit.Split(Kit.Muted(label), Kit.Text(value, "Garvora.Text.Body", null, true));
+        DockPanel row = Kit.Split(Kit.Muted(label), Kit.Text(value, "Garvora.Text.Body", null, true));
         row.Margin = new Thickness(0, 6, 0, 0);
         return row;
     }
@@ -244,7 +244,7 @@ public sealed class OrdersView : UserControl
         }
         if (c.LifecycleAction is { } la)
         {
-            bool failed = la.Phase == LifecycleProjection.ActionPhase.Failed;
+            bool failed = la.Phase == CourierLifecycle.ActionPhase.Failed;
             TextBlock state = Kit.Text(CourierStrings.Table.Get(CourierTextKeys.LifecycleState(la)), "Garvora.Text.Body", failed ? Kit.Late : null, false, true);
             state.Margin = new Thickness(0, 2, 0, 2);
             panel.Children.Add(state.TestId("courier-lifecycle-state-" + id));
