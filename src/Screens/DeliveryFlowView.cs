@@ -268,7 +268,7 @@ public sealed class DeliveryFlowView : UserControl
         body.Children.Add(nLabel);
         var note = new TextBox
         {
-            MaxLength = 280,
+            MaxLength = CourierReasons.NoteMax,
             MinHeight = 36,
             AcceptsReturn = false,
             TextWrapping = TextWrapping.Wrap,
